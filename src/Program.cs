@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using NPOI.HSSF.UserModel;
+using NPOI.SS.UserModel;
 using NPOI.Util;
 using NPOI.HSSF.Util;
 using System.Threading;
@@ -38,7 +39,7 @@ namespace BinomniModel
             char c;
             double[] sn;
 
-            HSSFCellStyle style1, style2, style3, style4;
+            ICellStyle style1, style2, style3, style4;
 
             /*Ucitavanje parametara*/
             Console.Title = "Binomni model za evropski call i put. Autor: Petar Jovanovic";
@@ -105,46 +106,46 @@ namespace BinomniModel
                 /* ovo je za formatiranje Excel-a od sada pa nadalje, 
                  * do formiranja novog sheeet-a *
                  ================================================================*/
-                HSSFFont font = hssfworkbook.CreateFont();
+                IFont font = hssfworkbook.CreateFont();
                 // FontHeight is in twentieths of a point, so 200 is a 10-point font.
                 font.FontHeight = 200;
-                font.Boldweight = HSSFFont.BOLDWEIGHT_BOLD;
+                font.IsBold = true;
 
                 style1 = hssfworkbook.CreateCellStyle();
                 style1.SetFont(font);
-                style1.Alignment = HSSFCellStyle.ALIGN_LEFT;
-                style1.VerticalAlignment = HSSFCellStyle.VERTICAL_CENTER;
+                style1.Alignment = HorizontalAlignment.Left;
+                style1.VerticalAlignment = VerticalAlignment.Center;
                 style1.WrapText = true;
 
                 style3 = hssfworkbook.CreateCellStyle();
                 style3.SetFont(font);
-                style3.Alignment = HSSFCellStyle.ALIGN_LEFT;
-                style3.VerticalAlignment = HSSFCellStyle.VERTICAL_CENTER;
+                style3.Alignment = HorizontalAlignment.Left;
+                style3.VerticalAlignment = VerticalAlignment.Center;
                 style3.WrapText = true;
                 style3.Rotation = 90;
 
                 style2 = hssfworkbook.CreateCellStyle();
                 style2.SetFont(font);
-                style2.FillBackgroundColor = (short)NPOI.HSSF.Util.HSSFColor.GREY_25_PERCENT.index;
-                style2.FillForegroundColor = (short)NPOI.HSSF.Util.HSSFColor.BLACK.index;
-                style2.FillPattern = HSSFCellStyle.FINE_DOTS;
-                style2.FillBackgroundColor = (short)NPOI.HSSF.Util.HSSFColor.GREY_25_PERCENT.index;
-                style2.Alignment = HSSFCellStyle.ALIGN_LEFT;
-                style2.VerticalAlignment = HSSFCellStyle.VERTICAL_CENTER;
+                style2.FillBackgroundColor = (short)NPOI.HSSF.Util.HSSFColor.Grey25Percent.Index;
+                style2.FillForegroundColor = (short)NPOI.HSSF.Util.HSSFColor.Black.Index;
+                style2.FillPattern = FillPattern.FineDots;
+                style2.FillBackgroundColor = (short)NPOI.HSSF.Util.HSSFColor.Grey25Percent.Index;
+                style2.Alignment = HorizontalAlignment.Left;
+                style2.VerticalAlignment = VerticalAlignment.Center;
                 style2.WrapText = true;
 
-                HSSFFont font2 = hssfworkbook.CreateFont();
+                IFont font2 = hssfworkbook.CreateFont();
                 font2.FontHeight = 200;
-                font2.Color = (short)NPOI.HSSF.Util.HSSFColor.RED.index;
+                font2.Color = (short)NPOI.HSSF.Util.HSSFColor.Red.Index;
                 style4 = hssfworkbook.CreateCellStyle();
                 style4.SetFont(font2);
-                style4.Alignment = HSSFCellStyle.ALIGN_LEFT;
-                style4.VerticalAlignment = HSSFCellStyle.VERTICAL_CENTER;
+                style4.Alignment = HorizontalAlignment.Left;
+                style4.VerticalAlignment = VerticalAlignment.Center;
 
                 /*prvi sheet u excelu i upisivanje parametara*/
-                HSSFSheet sheet1 = hssfworkbook.CreateSheet("Parametri");
-                HSSFRow dataRow1 = sheet1.CreateRow(0);
-                HSSFCell cell = dataRow1.CreateCell(0);
+                ISheet sheet1 = hssfworkbook.CreateSheet("Parametri");
+                IRow dataRow1 = sheet1.CreateRow(0);
+                ICell cell = dataRow1.CreateCell(0);
                 cell.SetCellValue("So");
                 cell = dataRow1.CreateCell(1);
                 cell.SetCellValue(So);
@@ -206,8 +207,8 @@ namespace BinomniModel
 
 
                 /*drugi sheet*/
-                HSSFSheet sheet2 = hssfworkbook.CreateSheet("Model");
-                HSSFRow row;
+                ISheet sheet2 = hssfworkbook.CreateSheet("Model");
+                IRow row;
                 /*pravljenje 2n+1 redova*/
                 for (int i = 0; i < 2 * n + 1; i++)
                     sheet2.CreateRow(i);
@@ -241,7 +242,7 @@ namespace BinomniModel
                             if (i == n-1)    //cuvam poslednju kolonu radi rekurentne formule
                                 sn[j] = cena;
                         }
-                        if (i == 10) //generisanje ispustene kolone binomnog drveta
+                        else if (i == 10) //generisanje ispustene kolone binomnog drveta
                         {
                             row = sheet2.GetRow(ind);
                             cell = row.CreateCell(colInd);
@@ -295,7 +296,7 @@ namespace BinomniModel
                             if (ind == n + i + 1)
                                 colInd--;
                         }
-                        if (i == 10)    //ispustanje kolone
+                        else if (i == 10)    //ispustanje kolone
                         {
                             row = sheet2.GetRow(ind);
                             cell = row.CreateCell(colInd);
