@@ -126,17 +126,17 @@ namespace BinomniModel
 
                 style2 = hssfworkbook.CreateCellStyle();
                 style2.SetFont(font);
-                style2.FillBackgroundColor = (short)NPOI.HSSF.Util.HSSFColor.Grey25Percent.Index;
-                style2.FillForegroundColor = (short)NPOI.HSSF.Util.HSSFColor.Black.Index;
+                style2.FillBackgroundColor = NPOI.HSSF.Util.HSSFColor.Grey25Percent.Index;
+                style2.FillForegroundColor = NPOI.HSSF.Util.HSSFColor.Black.Index;
                 style2.FillPattern = FillPattern.FineDots;
-                style2.FillBackgroundColor = (short)NPOI.HSSF.Util.HSSFColor.Grey25Percent.Index;
+                style2.FillBackgroundColor = NPOI.HSSF.Util.HSSFColor.Grey25Percent.Index;
                 style2.Alignment = HorizontalAlignment.Left;
                 style2.VerticalAlignment = VerticalAlignment.Center;
                 style2.WrapText = true;
 
                 IFont font2 = hssfworkbook.CreateFont();
                 font2.FontHeight = 200;
-                font2.Color = (short)NPOI.HSSF.Util.HSSFColor.Red.Index;
+                font2.Color = NPOI.HSSF.Util.HSSFColor.Red.Index;
                 style4 = hssfworkbook.CreateCellStyle();
                 style4.SetFont(font2);
                 style4.Alignment = HorizontalAlignment.Left;
